@@ -1,0 +1,6 @@
+using com.jalbero.jm.unity.net.curl;
+
+public class DownloadManagerService : CURLDownloadManager
+{
+    
+}

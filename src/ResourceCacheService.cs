@@ -1,0 +1,1 @@
+public class ResourceCacheService : com.jalbero.jm.unity.resource.ResourceCache2 { }

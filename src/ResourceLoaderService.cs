@@ -1,0 +1,1 @@
+public class ResourceLoaderService : com.jalbero.jm.unity.resource.ResourceLoader { }
