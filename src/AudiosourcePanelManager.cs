@@ -1,4 +1,4 @@
-using BackendAPI.Contract;
+using static BackendAPI.Contract;
 using UnityEngine;
 using UnityEngine.Networking;
 using UnityEngine.UI;

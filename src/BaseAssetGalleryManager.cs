@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using BackendAPI.Contract;
+using static BackendAPI.Contract;
 using UnityEngine;
 using UnityEngine.Networking;
 using UnityEngine.UI;

@@ -348,28 +348,28 @@ public class EditPanelManager : MonoBehaviour, EditTargetListener, WorldObjectLi
         var audioOnProximityDistance = 0.0f;
 
         if (primObject != null) {
-            text = primObject.text;
-            locked = primObject.locked;
-            invisible = primObject.invisible;
-            packaged = primObject.packaged;
-            color = primObject.color;
-            hyperlink = primObject.hyperlink;
-            owner = primObject.ownerName;
-            loopPlayback = primObject.loopPlayback;
-            audioAutoplay = primObject.audioAutoplay;
-            volume = primObject.volume;
-            maxDistance = primObject.maxDistance;
-            minDistance = primObject.minDistance;
-            collidable = primObject.isCollidable;
-            name = primObject.name;
+            text = primObject.objectText.Value.ToString();
+            locked = primObject.locked.Value;
+            invisible = primObject.invisible.Value;
+            packaged = primObject.packaged.Value;
+            color = primObject.primColor.Value;
+            hyperlink = primObject.hyperlink.Value.ToString();
+            owner = primObject.owner.Value.ToString();
+            loopPlayback = primObject.loopPlayback.Value;
+            audioAutoplay = primObject.audioAutoplay.Value;
+            volume = primObject.volume.Value;
+            maxDistance = primObject.audioMaxDistance.Value;
+            minDistance = primObject.audioMinDistance.Value;
+            collidable = primObject.collidable.Value;
+            name = primObject.objectName.Value.ToString();
 
-            contentOnInteraction = primObject.contentOnInteraction;
-            contentOnProximity = primObject.contentOnProximity;
-            contentOnProximityDistance = primObject.contentOnProximityDistance;
+            contentOnInteraction = primObject.contentOnInteraction.Value;
+            contentOnProximity = primObject.contentOnProximity.Value;
+            contentOnProximityDistance = primObject.contentOnProximityDistance.Value;
             
-            audioOnInteraction = primObject.audioOnInteraction;
-            audioOnProximity = primObject.audioOnProximity;
-            audioOnProximityDistance = primObject.audioOnProximityDistance;
+            audioOnInteraction = primObject.audioOnInteraction.Value;
+            audioOnProximity = primObject.audioOnProximity.Value;
+            audioOnProximityDistance = primObject.audioOnProximityDistance.Value;
         }
 
         colorPicker.SetColor(color);

@@ -6,6 +6,7 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 
 using com.jalbero.Tween.Easing.UnityEngine;
+using MADT.PlayerController;
 
 
 /// <summary>

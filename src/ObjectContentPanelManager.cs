@@ -55,7 +55,7 @@ public class ObjectContentPanelManager: MonoBehaviour, IObjectInteractionListene
             return;
         }
         
-        if (objectEditor.GetCreateMode() == ObjectEditor.CreateMode.None &&
+        if (objectEditor.GetCreateMode() == ObjectEditor.CreateMode.Idle &&
             objectEditor.GetEditMode() == ObjectEditor.EditMode.Idle
         ) {
             var worldObject = o.GetComponent<WorldObject>();

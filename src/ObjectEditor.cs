@@ -594,15 +594,15 @@ public class ObjectEditor : NetworkBehaviour, IObjectInteractionListener
 
         var worldObject = resource.GetComponent<WorldObject>();
         worldObject.objectName.Value = name;
-        worldObject.objectCreator.Value = creator;
+        worldObject.creator.Value = creator;
         worldObject.objectText.Value = text;
         worldObject.createdOn.Value = DateTime.Now.ToString();
 
-        var worldModelObject = resource.GetComponent<WorldModelObject>();
+        var worldModelObject = resource.GetComponent<ModelObject>();
         worldModelObject.modelURL.Value = url;
-        worldModelObject.audioSourceURL.Value = audiosourceURL;
-        worldModelObject.audioSourceAssetCollectionURL.Value = audiosourceAssetCollectionURL;
-        worldModelObject.audioSourceCollectionAssetID.Value = audiosourceAssetID;
+        worldModelObject.audiosourceURL.Value = audiosourceURL;
+        worldModelObject.audiosourceAssetCollectionURL.Value = audiosourceAssetCollectionURL;
+        worldModelObject.audiosourceAssetID.Value = audiosourceAssetID;
 
         networkObject.transform.position = position;
         networkObject.transform.rotation = rotation;
@@ -622,20 +622,20 @@ public class ObjectEditor : NetworkBehaviour, IObjectInteractionListener
 
         var worldObject = resource.GetComponent<WorldObject>();
         worldObject.objectName.Value = name;
-        worldObject.objectCreator.Value = creator;
+        worldObject.creator.Value = creator;
         worldObject.objectText.Value = text;
         worldObject.createdOn.Value = DateTime.Now.ToString();
 
-        var worldPrimObject = resource.GetComponent<WorldPrimObject>();
+        var worldPrimObject = resource.GetComponent<PrimObject>();
 
-        worldPrimObject.color.Value = color;
-        worldPrimObject.primType.Value = (byte)type;
-        worldPrimObject.textureURL.Value = textureURI;
+        worldPrimObject.primColor.Value = color;
+        worldPrimObject.primType.Value = type;
+        worldPrimObject.primTextureURL.Value = textureURI;
         worldPrimObject.textureAssetCollectionURL.Value = textureAssetCollectionURI;
         worldPrimObject.textureAssetID.Value = textureAssetID;
-        worldPrimObject.audioSourceURL.Value = audiosourceURL;
-        worldPrimObject.audioSourceAssetCollectionURL.Value = audiosourceAssetCollectionURL;
-        worldPrimObject.audioSourceCollectionAssetID.Value = audiosourceAssetID;
+        worldPrimObject.audiosourceURL.Value = audiosourceURL;
+        worldPrimObject.audiosourceAssetCollectionURL.Value = audiosourceAssetCollectionURL;
+        worldPrimObject.audiosourceAssetID.Value = audiosourceAssetID;
 
         networkObject.transform.position = position;
         networkObject.transform.rotation = rotation;
@@ -669,9 +669,9 @@ public class ObjectEditor : NetworkBehaviour, IObjectInteractionListener
     {
         if (target.TryGet(out var obj))
         {
-            var worldPrimObject = obj.GetComponent<WorldPrimObject>();
+            var worldPrimObject = obj.GetComponent<PrimObject>();
 
-            worldPrimObject.color.Value = color;
+            worldPrimObject.primColor.Value = color;
         }
     }
 
@@ -681,9 +681,9 @@ public class ObjectEditor : NetworkBehaviour, IObjectInteractionListener
     {
         if (target.TryGet(out var obj))
         {
-            var worldPrimObject = obj.GetComponent<WorldPrimObject>();
+            var worldPrimObject = obj.GetComponent<PrimObject>();
 
-            worldPrimObject.textureURL.Value = textureURL;
+            worldPrimObject.primTextureURL.Value = textureURL;
             worldPrimObject.textureAssetCollectionURL.Value = textureAssetCollectionURL;
             worldPrimObject.textureAssetID.Value = textureAssetID;
         }
@@ -695,11 +695,11 @@ public class ObjectEditor : NetworkBehaviour, IObjectInteractionListener
     {
         if (target.TryGet(out var obj))
         {
-            var worldAudioObject = obj.GetComponent<WorldPrimObject>();
+            var worldAudioObject = obj.GetComponent<WorldObject>();
 
-            worldAudioObject.audioSourceURL.Value = audiosourceURL;
-            worldAudioObject.audioSourceAssetCollectionURL.Value = audiosourceAssetCollectionURL;
-            worldAudioObject.audioSourceCollectionAssetID.Value = audiosourceAssetID;
+            worldAudioObject.audiosourceURL.Value = audiosourceURL;
+            worldAudioObject.audiosourceAssetCollectionURL.Value = audiosourceAssetCollectionURL;
+            worldAudioObject.audiosourceAssetID.Value = audiosourceAssetID;
         }
     }
 
@@ -708,7 +708,7 @@ public class ObjectEditor : NetworkBehaviour, IObjectInteractionListener
     {
         if (target.TryGet(out var obj))
         {
-            var worldAudioObject = obj.GetComponent<WorldAudioObject>();
+            var worldAudioObject = obj.GetComponent<WorldObject>();
             worldAudioObject.loopPlayback.Value = loopPlayback;
         }
     }
@@ -718,7 +718,7 @@ public class ObjectEditor : NetworkBehaviour, IObjectInteractionListener
     {
         if (target.TryGet(out var obj))
         {
-            var worldAudioObject = obj.GetComponent<WorldAudioObject>();
+            var worldAudioObject = obj.GetComponent<WorldObject>();
             worldAudioObject.audioAutoplay.Value = audioAutoplay;
         }
     }
@@ -728,7 +728,7 @@ public class ObjectEditor : NetworkBehaviour, IObjectInteractionListener
     {
         if (target.TryGet(out var obj))
         {
-            var worldAudioObject = obj.GetComponent<WorldAudioObject>();
+            var worldAudioObject = obj.GetComponent<WorldObject>();
             worldAudioObject.volume.Value = volume;
         }
     }
@@ -738,8 +738,8 @@ public class ObjectEditor : NetworkBehaviour, IObjectInteractionListener
     {
         if (target.TryGet(out var obj))
         {
-            var worldAudioObject = obj.GetComponent<WorldAudioObject>();
-            worldAudioObject.minDistance.Value = distance;
+            var worldAudioObject = obj.GetComponent<WorldObject>();
+            worldAudioObject.audioMinDistance.Value = distance;
         }
     }
 
@@ -748,8 +748,8 @@ public class ObjectEditor : NetworkBehaviour, IObjectInteractionListener
     {
         if (target.TryGet(out var obj))
         {
-            var worldAudioObject = obj.GetComponent<WorldAudioObject>();
-            worldAudioObject.maxDistance.Value = distance;
+            var worldAudioObject = obj.GetComponent<WorldObject>();
+            worldAudioObject.audioMaxDistance.Value = distance;
         }
     }
 
@@ -894,7 +894,7 @@ public class ObjectEditor : NetworkBehaviour, IObjectInteractionListener
     {
         if (target.TryGet(out var go))
         {
-            var mr = go.GetComponent<WorldAudioObject>();
+            var mr = go.GetComponent<WorldObject>();
             if (mr == null) return;
             mr.loopPlayback.Value = loopPlayback;
         }
@@ -905,7 +905,7 @@ public class ObjectEditor : NetworkBehaviour, IObjectInteractionListener
     {
         if (target.TryGet(out var go))
         {
-            var mr = go.GetComponent<WorldAudioObject>();
+            var mr = go.GetComponent<WorldObject>();
             if (mr == null) return;
             mr.audioAutoplay.Value = audioAutoplay;
         }
@@ -916,7 +916,7 @@ public class ObjectEditor : NetworkBehaviour, IObjectInteractionListener
     {
         if (target.TryGet(out var go))
         {
-            var mr = go.GetComponent<WorldAudioObject>();
+            var mr = go.GetComponent<WorldObject>();
             if (mr == null) return;
             mr.volume.Value = volume;
         }
@@ -927,9 +927,9 @@ public class ObjectEditor : NetworkBehaviour, IObjectInteractionListener
     {
         if (target.TryGet(out var go))
         {
-            var mr = go.GetComponent<WorldAudioObject>();
+            var mr = go.GetComponent<WorldObject>();
             if (mr == null) return;
-            mr.minDistance.Value = distance;
+            mr.audioMinDistance.Value = distance;
         }
     }
 
@@ -938,9 +938,9 @@ public class ObjectEditor : NetworkBehaviour, IObjectInteractionListener
     {
         if (target.TryGet(out var go))
         {
-            var mr = go.GetComponent<WorldAudioObject>();
+            var mr = go.GetComponent<WorldObject>();
             if (mr == null) return;
-            mr.maxDistance.Value = distance;
+            mr.audioMaxDistance.Value = distance;
         }
     }
 

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using Newtonsoft.Json.Linq;
-using BackendAPI.Contract;
+using static BackendAPI.Contract;
 using com.jalbero.jm.auth;
 
 public class UserService : MonoBehaviour

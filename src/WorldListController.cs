@@ -1,4 +1,4 @@
-using BackendAPI.Contract;
+using static BackendAPI.Contract;
 using System.Collections;
 using System.Collections.Generic;
 using System.Text;
@@ -8,7 +8,7 @@ using Unity.Netcode.Transports.UTP;
 using UnityEngine;
 using UnityEngine.UI;
 using Vuplex.WebView;
-using WorldService;
+using static WorldService;
 
 [RequireComponent(typeof(RectTransform))]
 [RequireComponent(typeof(LayoutGroup))]

@@ -20,6 +20,9 @@ public class WorldObject : NetworkBehaviour
     public NetworkVariable<FixedString64Bytes> creator;
 
     [SerializeField]
+    public NetworkVariable<FixedString64Bytes> createdOn;
+
+    [SerializeField]
     public NetworkVariable<FixedString64Bytes> owner;
 
     [SerializeField]
@@ -27,6 +30,12 @@ public class WorldObject : NetworkBehaviour
 
     [SerializeField]
     public NetworkVariable<bool> invisible;
+
+    [SerializeField]
+    public NetworkVariable<bool> packaged;
+
+    [SerializeField]
+    public NetworkVariable<FixedString512Bytes> hyperlink;
 
     [SerializeField]
     public NetworkVariable<FixedString512Bytes> audiosourceAssetCollectionURL;

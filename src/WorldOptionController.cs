@@ -1,4 +1,4 @@
-using BackendAPI.Contract;
+using static BackendAPI.Contract;
 using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;

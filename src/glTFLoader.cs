@@ -3,7 +3,6 @@ using GLTFast;
 
 using System.Diagnostics;
 
-using Types.Classes;
 
 using TMPro;
 

@@ -1,0 +1,6 @@
+public interface Configuration
+{
+    T Get<T>(string section, string key);
+
+    void Refresh();
+}

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public interface EditTargetListener
+{
+    void OnEditTargetChanged(GameObject newTarget, GameObject oldTarget);
+}

@@ -1,0 +1,4 @@
+public interface EnvironmentListener
+{
+    void OnEnvironmentChanged(float sunlightIntensity);
+}

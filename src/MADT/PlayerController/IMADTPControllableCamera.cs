@@ -1,0 +1,6 @@
+namespace MADT.PlayerController
+{
+    public interface IMADTPControllableCamera
+    {
+    }
+}

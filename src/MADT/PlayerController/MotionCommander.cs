@@ -1,0 +1,8 @@
+using UnityEngine;
+
+namespace MADT.PlayerController
+{
+    public class MotionCommander : MonoBehaviour
+    {
+    }
+}

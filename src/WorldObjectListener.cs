@@ -1,0 +1,4 @@
+public interface WorldObjectListener
+{
+    void OnWorldObjectChanged(WorldObject target);
+}

@@ -1,0 +1,7 @@
+namespace com.jalbero.jm
+{
+    public interface Initializable
+    {
+        bool IsInitialized();
+    }
+}

@@ -1,0 +1,11 @@
+namespace com.jalbero.jm.auth
+{
+    public interface AuthUser
+    {
+        string GetDisplayName();
+
+        string GetEmail();
+
+        string GetUId();
+    }
+}
