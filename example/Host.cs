@@ -23,9 +23,9 @@ namespace Example
         public const string Help = "click|hover|leave TARGET, type|submit TARGET TEXT, toggle TARGET on|off, slide TARGET VALUE, " +
             "choose TARGET OPTION, key ACTION [shift], lclick X Y, drag DX DY, scroll N, wait SECONDS, screen, quit";
 
-        // Loads Init and runs the loop until quit (or the end of the input), executing each line between frames.
         static bool quit;
 
+        // Loads Init and runs the loop until quit (or the end of the input), executing each line between frames.
         public static int Run(TextReader input)
         {
             var lines = new ConcurrentQueue<string>();
@@ -265,6 +265,7 @@ namespace Example
                 if (whole) skip.Add(go);
                 if (line != null) sb.Append(' ', 2 * Depth(go)).Append(line).Append('\n');
             }
+            sb.Append(WorldScene.Dump());
             foreach (var (kind, text) in GUI.HostDraws)
             {
                 sb.Append("gui ").Append(kind).Append(": ").Append(Plain(text)).Append('\n');

@@ -221,6 +221,7 @@ public class PersistenceService : MonoBehaviour
     
     public void SetObjectVolume(WorldObject o)
     {
+        ExecuteObjectDataBatchSetQuery(o.objectUUID.Value.ToString(), new Dictionary<string, string> { { "volume", o.volume.Value.ToString() } });
     }
 
     public void SetObjectData(WorldObject o)
@@ -586,6 +587,15 @@ public class PersistenceService : MonoBehaviour
         SqliteCommand command;
         
         // Add missing tables
+
+        command = connection.CreateCommand();
+        command.CommandText = "CREATE TABLE IF NOT EXISTS object (uuid TEXT PRIMARY KEY, name TEXT, creator TEXT, owner TEXT, text TEXT, " +
+            "mimetype TEXT, model_url TEXT, texture_url TEXT, translation_x REAL, translation_y REAL, translation_z REAL, " +
+            "rotation_x REAL, rotation_y REAL, rotation_z REAL, rotation_w REAL, scale_x REAL, scale_y REAL, scale_z REAL, " +
+            "color_r REAL, color_g REAL, color_b REAL, texture_asset_collection_url TEXT, texture_asset_id TEXT, " +
+            "audio_url TEXT, audio_asset_collection_url TEXT, audio_asset_id TEXT); " +
+            "CREATE TABLE IF NOT EXISTS object_property (object_id TEXT, name TEXT, value TEXT, UNIQUE (object_id, name))";
+        command.ExecuteNonQuery();
 
         command = connection.CreateCommand();
         command.CommandType = CommandType.Text;

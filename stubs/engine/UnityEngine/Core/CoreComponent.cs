@@ -1,5 +1,4 @@
 // Stand-in for the Unity engine's Component, Behaviour and MonoBehaviour (UnityEngine), written for this project's build; not the engine.
-using System;
 using System.Collections;
 
 namespace UnityEngine
@@ -28,8 +27,6 @@ namespace UnityEngine
                 base.SetObjectName(value);
         }
 
-        public bool CompareTag(string tag) => gameObject.CompareTag(tag);
-        public Component GetComponent(Type type) => gameObject.GetComponent(type);
         public T GetComponent<T>() => gameObject.GetComponent<T>();
         public T[] GetComponents<T>() => gameObject.GetComponents<T>();
         public T GetComponentInChildren<T>(bool includeInactive = false) => gameObject.GetComponentInChildren<T>(includeInactive);

@@ -411,6 +411,7 @@ namespace UnityEngine
                 nextFrame.Clear();
             pendingScene = null;
             quitSent = false;
+            buildingTemplates = 0;
             activeScene = new SceneData("Untitled");
             dontDestroy = new SceneData("DontDestroyOnLoad");
             lastFrame = -1;

@@ -29,7 +29,6 @@ namespace UnityEngine
         }
 
         public Transform transform => t;
-        public GameObject gameObject => this;
         public string tag { get; set; } = "Untagged";
         public int layer { get; set; }
         public bool activeSelf => active;

@@ -16,8 +16,6 @@ namespace UnityEngine
         internal virtual void SetObjectName(string value) => objectName = value;
         internal Object CloneAsset() => (Object)MemberwiseClone();
 
-        public int GetInstanceID() => id;
-
         public static bool operator ==(Object x, Object y)
         {
             bool xNull = (object)x == null || x.destroyed, yNull = (object)y == null || y.destroyed;
@@ -25,7 +23,7 @@ namespace UnityEngine
         }
         public static bool operator !=(Object x, Object y) => !(x == y);
         public static implicit operator bool(Object o) => o != null;
-        public override bool Equals(object other) => other is Object o ? this == o : other == null && destroyed;
+        public override bool Equals(object other) => ReferenceEquals(this, other) || (other == null && destroyed);
         public override int GetHashCode() => id;
         public override string ToString() => name + " (" + GetType().FullName + ")";
 

@@ -6,11 +6,6 @@ namespace UnityEngine.SceneManagement
     {
         internal SceneData data;
         public string name => data?.name;
-        public GameObject[] GetRootGameObjects()
-        {
-            var scene = data;
-            return Engine.objects.FindAll(o => o.owner == scene && (object)o.transform.parentT == null).ToArray();
-        }
     }
 
     public static class SceneManager

@@ -73,7 +73,7 @@ namespace com.jalbero.jm.unity.resource
                     return;
                 }
             }
-            this.cacheDir = cacheDir;
+            this.cacheDir = Path.GetFullPath(cacheDir);
 
             initialized = true;
         }
@@ -232,12 +232,25 @@ namespace com.jalbero.jm.unity.resource
 
         public void Cleanup(bool keepLatest = true)
         {
-
+            foreach (var resource in new DirectoryInfo(cacheDir).GetFiles().GroupBy(f => f.Name.Split('.')[0]))
+            {
+                foreach (var file in resource.OrderByDescending(f => f.LastWriteTimeUtc).Skip(keepLatest ? 1 : 0))
+                {
+                    file.Delete();
+                }
+            }
         }
 
 
         public void Cleanup(long maxSize)
         {
+            var files = new DirectoryInfo(cacheDir).GetFiles().OrderBy(f => f.LastWriteTimeUtc).ToList();
+            long size = files.Sum(f => f.Length);
+            for (int i = 0; i < files.Count && size > maxSize; i++)
+            {
+                size -= files[i].Length;
+                files[i].Delete();
+            }
         }
 
 
