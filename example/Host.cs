@@ -161,6 +161,7 @@ namespace Example
                     EngineHost.Step();
                     return "";
                 case "scroll":
+                    HostInput.pointerOverUI = false;
                     Input.HostScroll(new Vector2(0, Number(args[0])));
                     EngineHost.Step();
                     return "";

@@ -58,7 +58,7 @@ namespace Example
             collider.center = new Vector3(0, 1, 0);
             collider.size = new Vector3(0.5f, 2, 0.5f);
             Add<MADTPSControllerV5Camera>(Obj("CameraRig", root, false), ("autoPivotCollider", collider),
-                ("autoPivotVertical", true), ("idlePitch", 20f), ("pitch", 20f));
+                ("autoPivotVertical", true), ("idlePitch", 20f), ("pitch", 20f), ("resetPitchOnMovement", true));
 
             var body = Obj("Body", root, false);
             var nameplate = Obj("Nameplate", body, false);
@@ -122,11 +122,12 @@ namespace Example
             Set(createManager, "actionButton", MakeButton(create, "ActionButton", "Create"));
             Set(createManager, "closeButton", MakeButton(create, "CloseButton", "Close"));
 
+            var editPanel = Panel(root, "EditPanel"); // below the texture and audio panels it opens
             var texture = Panel(root, "TexturePanel");
             Set(Gallery<TexturePanelManager>(texture, grid, thumbnail), "actionButton", MakeButton(texture, "CloseButton", "Close"));
             var audio = Panel(root, "AudioPanel");
             Set(Gallery<AudiosourcePanelManager>(audio, grid, thumbnail), "actionButton", MakeButton(audio, "CloseButton", "Close"));
-            EditPanel(Panel(root, "EditPanel"), texture.GetComponent<TexturePanelManager>(), audio.GetComponent<AudiosourcePanelManager>());
+            EditPanel(editPanel, texture.GetComponent<TexturePanelManager>(), audio.GetComponent<AudiosourcePanelManager>());
 
             var content = Panel(root, "ContentPanel");
             Add<ObjectContentPanelManager>(content, ("title", Label(content, "Title", "")), ("text", Label(content, "Text", "")),
@@ -183,8 +184,11 @@ namespace Example
             var panels = Obj("Panels", panel);
             var general = Obj("General", panels);
             var interactions = Obj("Interactions", panels);
-            MakeButton(tabs, "General", "General");
-            MakeButton(tabs, "Interactions", "Interactions");
+            foreach (var tab in new[] { "General", "Interactions" })
+            {
+                var button = MakeButton(tabs, tab, tab);
+                button.targetGraphic = button.GetComponent<Image>();
+            }
             Set(edit, "tabs", tabs);
             Set(edit, "panels", panels);
             Set(edit, "actionButton", MakeButton(panel, "CloseButton", "Close"));
@@ -197,9 +201,12 @@ namespace Example
                 Set(edit, toggle, MakeToggle(general, toggle, toggle));
             var volume = Obj("volume", general).AddComponent<Slider>();
             Set(edit, "volume", volume);
-            Obj("ColorPicker", general).AddComponent<FlexibleColorPicker>();
-            Set(Obj("TexturePreview", general).AddComponent<TexturePreviewController>(), "texturePanel", texturePanel);
-            Set(Obj("AudioPreview", general).AddComponent<AudiosourcePreviewController>(), "audiosourcePanel", audioPanel);
+            var picker = Obj("ColorPicker", general).AddComponent<FlexibleColorPicker>();
+            Add<ColorHex>(Entry(picker.gameObject, "ColorHex").gameObject, ("picker", picker));
+            var texturePreview = Add<TexturePreviewController>(Obj("TexturePreview", general), ("texturePanel", texturePanel));
+            Label(texturePreview.gameObject, "Label", "Texture...");
+            var audioPreview = Add<AudiosourcePreviewController>(Obj("AudioPreview", general), ("audiosourcePanel", audioPanel));
+            Label(audioPreview.gameObject, "Label", "Sound...");
             foreach (var method in new[] { "MoveRight", "MoveLeft", "MoveUp", "MoveDown", "MoveForward", "MoveBackwards",
                 "RotateXP", "RotateXM", "RotateYP", "RotateYM", "RotateZP", "RotateZM", "SizeXP", "SizeXM", "SizeYP", "SizeYM",
                 "SizeZP", "SizeZM", "OnAudioPlayButtonPressed", "OnAudioStopButtonPressed" })
@@ -242,7 +249,8 @@ namespace Example
             {
                 var o = objects.transform.GetChild(i);
                 if (!o.gameObject.activeInHierarchy) continue;
-                sb.Append($"object {o.name} at {V(o.position)} rot {V(o.eulerAngles)} scale {V(o.localScale)}");
+                sb.Append($"object {o.name} at {V(o.position)} rot {V(o.eulerAngles)} scale {V(o.localScale)}")
+                    .Append(o.GetComponent<Outline>() != null ? " outlined" : "").Append(o.GetComponent<MeshRenderer>()?.enabled == false ? " hidden" : "");
                 var material = o.GetComponent<MeshRenderer>()?.sharedMaterial;
                 if (material != null)
                     sb.Append($" colour {Hex(material.color)}").Append(material.mainTexture != null ? $" texture {material.mainTexture.width}x{material.mainTexture.height}" : "");
@@ -260,6 +268,28 @@ namespace Example
         static string N(float f) => f.ToString("0.##", CultureInfo.InvariantCulture);
         static string V(Vector3 v) => $"({N(v.x)}, {N(v.y)}, {N(v.z)})";
         static string Hex(Color c) => "#" + ColorUtility.ToHtmlStringRGB(c);
+    }
+
+    // The colour picker's hex entry: Enter picks the colour typed (#RRGGBB), as a pick in the picker does; otherwise it
+    // shows the picker's colour.
+    public sealed class ColorHex : MonoBehaviour
+    {
+        public FlexibleColorPicker picker;
+
+        void Awake()
+        {
+            GetComponent<TMP_InputField>().onSubmit.AddListener(t =>
+            {
+                if (int.TryParse(t.TrimStart('#'), NumberStyles.HexNumber, null, out int v) && t.TrimStart('#').Length == 6)
+                    picker.color = new Color((v >> 16 & 255) / 255f, (v >> 8 & 255) / 255f, (v & 255) / 255f);
+            });
+        }
+
+        void Update()
+        {
+            var field = GetComponent<TMP_InputField>();
+            if (!field.isFocused) field.text = "#" + ColorUtility.ToHtmlStringRGB(picker.color);
+        }
     }
 
     // The editor's persistent onClick call: each copy's button calls the named method of its target.

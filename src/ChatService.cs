@@ -63,5 +63,15 @@ public class ChatService : NetworkBehaviour
 	[Rpc(SendTo.Server)]
 	protected void SendChatMessageServerRpc(string message, RpcParams rpcParams = default)
 	{
+		string sender = rpcParams.Receive.SenderClientId.ToString();
+		ChatMessageClientRpc(message, sender, sender, SenderAuthority.User, System.DateTime.UtcNow.ToString("o"));
+	}
+
+	[ClientRpc]
+	protected void ChatMessageClientRpc(string message, string senderID, string senderAlias, SenderAuthority senderAuthority, string timestamp)
+	{
+		ChatMessageInfo info = new ChatMessageInfo(message, senderID, senderAlias, senderAuthority, timestamp);
+		messages.Add(info);
+		OnChatMessageReceived?.Invoke(info);
 	}
 }

@@ -321,9 +321,9 @@ public class EditPanelManager : MonoBehaviour, EditTargetListener, WorldObjectLi
             return;
 
         var texturePreview = GetComponentInChildren<TexturePreviewController>();
-        var colorPicker = GetComponentInChildren<FlexibleColorPicker>();
+        var colorPicker = GetComponentInChildren<FlexibleColorPicker>(true);
 
-        var primObject = target.GetComponent<PrimObject>();
+        var primObject = target;
         var text = "";
         var locked = false;
         var invisible = false;
@@ -352,7 +352,7 @@ public class EditPanelManager : MonoBehaviour, EditTargetListener, WorldObjectLi
             locked = primObject.locked.Value;
             invisible = primObject.invisible.Value;
             packaged = primObject.packaged.Value;
-            color = primObject.primColor.Value;
+            color = (target as PrimObject)?.primColor.Value ?? color;
             hyperlink = primObject.hyperlink.Value.ToString();
             owner = primObject.owner.Value.ToString();
             loopPlayback = primObject.loopPlayback.Value;

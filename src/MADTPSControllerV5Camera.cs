@@ -116,7 +116,7 @@ public class MADTPSControllerV5Camera : NetworkBehaviour, IMADTPControllableCame
             camPivot.transform.parent = transform;
             cam.transform.parent = camPivot.transform;
 
-            if (limitDistanceRange)
+            if (!limitDistanceRange)
                 distManager = new BasicTween(
                 dist,
                 Quint.EaseOut,

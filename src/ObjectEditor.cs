@@ -660,7 +660,7 @@ public class ObjectEditor : NetworkBehaviour, IObjectInteractionListener
         {
             obj.transform.position += translation;
             obj.transform.localRotation = rotation * obj.transform.localRotation;
-            obj.transform.localScale = Vector3.Scale(obj.transform.localScale, scale);
+            obj.transform.localScale += scale;
         }
     }
 
@@ -672,6 +672,7 @@ public class ObjectEditor : NetworkBehaviour, IObjectInteractionListener
             var worldPrimObject = obj.GetComponent<PrimObject>();
 
             worldPrimObject.primColor.Value = color;
+            PrimColorSetClientRpc(target, color);
         }
     }
 

@@ -150,6 +150,9 @@ public class UserService : MonoBehaviour
     {
         if (this.initialized)
         {
+            this.token = null;
+            this.user = null;
+            FireOnLoggedOut();
         }
     }
 

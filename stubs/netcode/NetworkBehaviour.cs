@@ -34,7 +34,14 @@ namespace Unity.Netcode
     {
     }
 
+    // An RPC here is a plain call made by the local client, so that is the sender the receiving side sees.
     public struct RpcParams
     {
+        public RpcReceiveParams Receive => new RpcReceiveParams { SenderClientId = NetworkManager.Singleton?.LocalClientId ?? 0 };
+    }
+
+    public struct RpcReceiveParams
+    {
+        public ulong SenderClientId;
     }
 }
