@@ -285,6 +285,8 @@ namespace Example
             });
         }
 
+        void OnEnable() => Update();
+
         void Update()
         {
             var field = GetComponent<TMP_InputField>();

@@ -2,7 +2,7 @@ using System;
 
 namespace com.jalbero.Tween
 {
-    // Eases a value towards a target: SPEED moves `rate` units per second on average, DURATION takes `rate` seconds.
+    // Eases a value towards a target (SetValue jumps there and rests): SPEED moves `rate` units per second on average, DURATION takes `rate` seconds.
     public class BasicTween
     {
         public enum RateLogic
@@ -45,7 +45,7 @@ namespace com.jalbero.Tween
 
         public void SetValue(float v, bool add)
         {
-            value = Math.Clamp(add ? value + v : v, min, max);
+            value = target = Math.Clamp(add ? value + v : v, min, max);
             Restart();
         }
 
