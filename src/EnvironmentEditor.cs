@@ -58,7 +58,7 @@ public class EnvironmentEditor : NetworkBehaviour
     [Rpc(SendTo.Server)]
     protected void SetWorldSunlightIntensityServerRpc(float sunlightIntensity)
     {
-        WorldPropertiesSetClientRpc(sunlightIntensity);
+        this.sunlightIntensity.Value = sunlightIntensity;
     }
 
     [ClientRpc]

@@ -29,9 +29,12 @@ public class ModelObject : WorldObject
             ClientServices.Get().User().GetToken(), null);
 
         gltf.InstantiationSettings = new GLTFast.InstantiationSettings();
-        gltf.InstantiationSettings.Mask = GLTFast.ComponentType.Animation;
+        gltf.InstantiationSettings.Mask = GLTFast.ComponentType.Mesh | GLTFast.ComponentType.Animation;
 
         bool success = await gltf.Load(real_uri.AbsolutePath);
+
+        // a model that failed to load gets no collider from its bounds: give it one, so it can still be selected
+        if (gameObject.GetComponent<Collider>() == null) gameObject.AddComponent<BoxCollider>();
 
         // assure the Collider added has isTrigger set to true (non collidable objects dont cause collisions, still allow objects to pass through it)
         gameObject.GetComponent<Collider>().isTrigger = true;

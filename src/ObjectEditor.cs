@@ -328,10 +328,10 @@ public class ObjectEditor : NetworkBehaviour, IObjectInteractionListener
         var worldObject = target.GetComponent<WorldObject>();
         if (worldObject.locked.Value) return;
 
-        if (!ClientServices.Get().AccessControl().CanDeleteWorldObject(worldObject))
+        if (!ClientServices.Get().AccessControl().CanEditWorldObject(worldObject))
         {
             ClientServices.Get().Notifications()
-                .Error("You do not have permission to delete " + worldObject.objectName.Value);
+                .Error("You do not have permission to edit " + worldObject.objectName.Value);
             return;
         }
 

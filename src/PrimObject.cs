@@ -119,6 +119,7 @@ public class PrimObject : WorldObject
 
             
             Texture2D tex = await ClientServices.Get().ResourceLoader().LoadTexture2D(real_uri);
+            if (this == null || primTextureURL.Value.ToString() != uri_string) return;
 
             MeshRenderer r = GetComponent<MeshRenderer>();
             r.material.mainTexture = tex;

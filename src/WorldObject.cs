@@ -310,6 +310,7 @@ public class WorldObject : NetworkBehaviour
             var uri = new Uri(uriString);
             var realURI = await ClientServices.Get().ResourceCache().GetResourceURI(uri, ClientServices.Get().User().GetToken(), null);
             AudioClip clip = await ClientServices.Get().ResourceLoader().LoadAudioClip(realURI);
+            if (this == null || audiosourceURL.Value.ToString() != uriString) return;
 
             AudioSource audioSource = this.GetComponent<AudioSource>();
             audioSource.clip = clip;

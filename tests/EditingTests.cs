@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Text.Json.Nodes;
 using System.Text.RegularExpressions;
 using Unity.Netcode;
 using UnityEngine;
@@ -18,10 +19,12 @@ public class EditingTests
 
     // Enters Plaza as Alice, creates the prims from the primitives gallery (at one spot), enters edit mode and clicks the
     // last, the one a click there hits.
-    static Transform Selected(Harness h, params string[] prims)
+    static Transform Selected(Harness h, params string[] prims) => Selected(h, 15, prims);
+
+    static Transform Selected(Harness h, int access, params string[] prims)
     {
         WorldTests.Enter(h);
-        h.Until(() => h.Log.Contains("ACCESS_CONTROL access 15"), 3, "access 15");
+        h.Until(() => h.Log.Contains($"ACCESS_CONTROL access {access}\n"), 3, $"access {access}");
         h.Do("key toggleCreateMode");
         h.Shows("dropdown GalleryDropdown: Starter kit");
         h.Do("choose GalleryDropdown Primitives");
@@ -227,9 +230,24 @@ public class EditingTests
     }
 
     [Fact]
+    public void AnEditorWithoutDeleteRightsMovesButDoesNotDelete()
+    {
+        using var h = new Harness(data: d => d["access"][0]["access"] = 7);
+        Selected(h, 7, "Box");
+        string before = Line(h, "Box");
+        h.Do("click MoveRight");
+        h.Do("wait 0.05");
+        Assert.NotEqual(before, Line(h, "Box"));
+        h.Do("key deleteObject");
+        Assert.Contains("toast [error] You do not have permission to delete Box", h.Screen);
+        Assert.Contains("object Box at ", h.Screen);
+    }
+
+    [Fact]
     public void SelectingAModelShowsAndKeepsItsOwnSettings()
     {
-        using var h = new Harness();
+        using var h = new Harness(data: d => d["collections"][0]["assets"].AsArray().Add(JsonNode.Parse(
+            "{\"assetID\": \"broken\", \"title\": \"Broken\", \"contentType\": \"model/gltf-binary\", \"assetURI\": \"checker.png\", \"previewURI\": \"preview.png\", \"scale\": 1.0}")));
         Selected(h, "Box");
         h.Do("submit px 3");
         h.Do("slide volume 0.3");
@@ -250,6 +268,19 @@ public class EditingTests
         Assert.Contains("field maxDistance: \"500\"", h.Screen);
         Assert.Matches("object Cube .* outlined .*volume 1$", Line(h, "Cube"));
         Assert.Equal(500f, Obj("Cube").GetComponent<AudioSource>().maxDistance);
+        Assert.NotNull(Obj("Cube").GetComponentInChildren<MeshRenderer>());
+        Pick(h, "AudioPreview", "AudioPanel", "Beep");
+        h.Until(() => Obj("Cube").GetComponent<AudioSource>().clip != null, 5, "model clip");
+
+        // A model whose file is no glTF still gets a collider, so that it can be selected.
+        h.Do("key toggleEditMode");
+        h.Do("key toggleCreateMode");
+        h.Do("click Broken");
+        h.Do("click ActionButton");
+        h.Shows("button ActionButton: Create");
+        h.Do("click ActionButton");
+        h.Shows("object Broken at ");
+        h.Until(() => Obj("Broken").GetComponent<Collider>() != null, 5, "collider of a broken model");
     }
 
     [Fact]

@@ -1,6 +1,7 @@
 // Stand-in for glTFast's GltfAsset, GltfBoundsAsset, InstantiationSettings and ComponentType (GLTFast),
 // written for this project's build; not the package. The file is read with SharpGLTF; each node of the main
-// scene becomes a GameObject (glTF's right-handed axes mirrored on X, as the engine's are left-handed). Nothing is rendered.
+// scene becomes a GameObject (glTF's right-handed axes mirrored on X, as the engine's are left-handed), with a MeshRenderer
+// for a mesh when the instantiation mask lets meshes in. Nothing is rendered.
 using System;
 using System.IO;
 using System.Linq;
@@ -16,6 +17,7 @@ namespace GLTFast
     [Flags]
     public enum ComponentType
     {
+        Mesh = 1,
         Animation = 2
     }
 
@@ -62,9 +64,10 @@ namespace GLTFast
 
             var root = new GameObject(scene.Name ?? "Scene");
             root.transform.SetParent(transform, false);
+            bool meshes = InstantiationSettings == null || InstantiationSettings.Mask.HasFlag(ComponentType.Mesh);
             foreach (var node in scene.VisualChildren)
             {
-                AddNode(node, root.transform);
+                AddNode(node, root.transform, meshes);
             }
             OnSceneInstantiated(scene);
             return true;
@@ -101,7 +104,8 @@ namespace GLTFast
             }
         }
 
-        private static void AddNode(Node node, Transform parent)
+        // A node with a mesh gets a renderer when the mask lets meshes in.
+        private static void AddNode(Node node, Transform parent, bool meshes)
         {
             var go = new GameObject(node.Name ?? $"Node-{node.LogicalIndex}");
             go.transform.SetParent(parent, false);
@@ -109,9 +113,13 @@ namespace GLTFast
             go.transform.localPosition = new Vector3(-t.X, t.Y, t.Z);
             go.transform.localRotation = new Quaternion(r.X, -r.Y, -r.Z, r.W);
             go.transform.localScale = new Vector3(s.X, s.Y, s.Z);
+            if (meshes && node.Mesh != null)
+            {
+                go.AddComponent<MeshRenderer>();
+            }
             foreach (var child in node.VisualChildren)
             {
-                AddNode(child, go.transform);
+                AddNode(child, go.transform, meshes);
             }
         }
     }
