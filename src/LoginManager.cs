@@ -27,6 +27,11 @@ public class LoginManager : MonoBehaviour, AuthListener
         ClientServices.Get().User().AddAuthListener(this);
     }
 
+    protected void OnDestroy()
+    {
+        ClientServices.Get().User().RemoveAuthListener(this);
+    }
+
     public void OnLoginButtonClick()
     {
         ClientServices.Get().User().Login(inputFieldEmail.text, inputFieldPassword.text);

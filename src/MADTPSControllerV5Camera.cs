@@ -178,11 +178,11 @@ public class MADTPSControllerV5Camera : NetworkBehaviour, IMADTPControllableCame
                 case AutoPivotLogic.RENDERER:
                     if (autoPivotRenderer != null) {
                     if (autoPivotHorizontal) {
-                        pivotX += autoPivotRenderer.bounds.center.x;
-                        pivotZ += autoPivotRenderer.bounds.center.z;
+                        pivotX += autoPivotRenderer.bounds.center.x - transform.position.x;
+                        pivotZ += autoPivotRenderer.bounds.center.z - transform.position.z;
                     }
                     if (autoPivotVertical)
-                    pivotY += autoPivotRenderer.bounds.center.y;
+                    pivotY += autoPivotRenderer.bounds.center.y - transform.position.y;
                     }
                 break;
             }

@@ -13,6 +13,10 @@ public class TabFocusNavController : MonoBehaviour
 
     public void SelectNext(string s)
     {
-        EventSystem.current.SetSelectedGameObject(GetComponent<Selectable>().FindSelectableOnDown().gameObject);
+        Selectable next = GetComponent<Selectable>().FindSelectableOnDown();
+        if (next != null)
+        {
+            EventSystem.current.SetSelectedGameObject(next.gameObject);
+        }
     }
 }

@@ -86,10 +86,19 @@ public class ComponentsTests
             email = Obj("Email", position: new Vector3(0, 100, 0)).AddComponent<TMP_InputField>();
             email.gameObject.AddComponent<TabFocusNavController>();
             password = Obj("Password", position: new Vector3(0, 50, 0)).AddComponent<TMP_InputField>();
+            password.gameObject.AddComponent<TabFocusNavController>();
         });
         EngineHost.Step();
 
         Assert.True(TMPHost.Submit(email, "alice@example.com"));
+        Assert.Equal(password.gameObject, EventSystem.current.currentSelectedGameObject);
+
+        // The last field has nothing below it: focus stays.
+        var (output, log) = (Console.Out, new System.IO.StringWriter());
+        Console.SetOut(log);
+        Assert.True(TMPHost.Submit(password, "alice-pass"));
+        Console.SetOut(output);
+        Assert.DoesNotContain("Exception", log.ToString());
         Assert.Equal(password.gameObject, EventSystem.current.currentSelectedGameObject);
     }
 

@@ -206,6 +206,16 @@ public class EditingTests
             h.Do("wait 1.1");
             Assert.Equal(dist, Dist(), 2);
         }
+
+        // Pivot on the renderer (the player's skin, at its feet) with the player away from the origin.
+        var control = camera.parent.parent.GetComponent<MADTPSControllerV5Camera>();
+        var logic = typeof(MADTPSControllerV5Camera).GetField("autoPivot", BindingFlags.Instance | BindingFlags.NonPublic);
+        logic.SetValue(control, Enum.Parse(logic.FieldType, "RENDERER"));
+        Example.Scenes.Set(control, "autoPivotRenderer", control.transform.parent.GetComponentInChildren<SkinnedMeshRenderer>());
+        Example.Scenes.Set(control, "autoPivotHorizontal", true);
+        control.transform.parent.position = new Vector3(10, 2, 10);
+        h.Do("wait 0.1");
+        Assert.Equal(0f, Vector3.Distance(camera.parent.position, control.transform.parent.position), 2);
     }
 
     static string CameraLine(Harness h) => Regex.Match(h.Screen, "camera at .*").Value;

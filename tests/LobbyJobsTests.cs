@@ -73,6 +73,11 @@ public class LobbyJobsTests
         h.Until(() => h.Scene == "Lobby", 5, "Lobby");
         Assert.Contains("toast [success] Logged in as Alice", h.Screen);
         Assert.Contains("TOAST [success] Logged in as Alice", h.Log);
+
+        // The login screen is gone and hears no later logins.
+        ClientServices.Get().User().Login("alice@example.com", "wrong-pass");
+        h.Do("wait 1");
+        Assert.Single(Regex.Matches(h.Log, "LOGIN ERROR"));
     }
 
     [Fact]
