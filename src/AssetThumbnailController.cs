@@ -256,7 +256,7 @@ public class AssetThumbnailController : MonoBehaviour, IPointerClickHandler
             image.texture = defaultImage;
         }
 
-        if (imageURL != null)
+        if (!string.IsNullOrEmpty(imageURL))
         {
             previewURI = imageURL;
 

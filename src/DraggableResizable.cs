@@ -123,7 +123,7 @@ public class DraggableResizable : MonoBehaviour, IDragHandler, IBeginDragHandler
         // The cursor is only set when onHandle flips, not on every move.
         if (state == State.Idle)
         {
-            if (IsOnCorner(eventData.position))
+            if (resize && IsOnCorner(eventData.position))
             {
                 Debug.Log("XXXXXXXXXXXXXXXXXXXXXXXXXXXXXXX");
                 if (!onHandle)
@@ -171,7 +171,7 @@ public class DraggableResizable : MonoBehaviour, IDragHandler, IBeginDragHandler
     {
         state = State.Idle;
         // Cursor updates were skipped during the gesture, so it is re-evaluated here.
-        if (IsOnCorner(eventData.position))
+        if (resize && IsOnCorner(eventData.position))
         {
             onHandle = true;
             Cursor.SetCursor(resizeCursor, resizeCursorHotspot, cursorMode);
