@@ -40,7 +40,7 @@ public class ServicesTests
     [Fact]
     public void DownloadsRunTwoAtATimeWithinTheSpeedCap()
     {
-        using var h = Client(40, ("a.bin", 8000), ("b.bin", 8000), ("c.bin", 8000), ("d.bin", 8000));
+        using var h = Client(40, ("a.bin", 8000), ("b.bin", 8000), ("c.bin", 8000), ("d.bin", 8000), ("e.bin", 40000));
         var manager = ClientServices.Get().DownloadManager();
         int running = 0, most = 0;
         var downloads = new[] { "a", "b", "c", "d", "missing" }.Select(n =>
@@ -62,6 +62,25 @@ public class ServicesTests
         Assert.False(File.Exists(downloads[4].path));
         long took = downloads[3].stopped - downloads[0].started;
         Assert.True(took >= 32000 * 1000 / 40960 * 0.85, $"32000 bytes at 40 KB/s in {took} ms");
+
+        // The cap set again in KB/s while two run is the one left's whole cap once the other is done.
+        var late = new[] { "a", "e" }.Select(n => new Download(new Uri(h.Backend.BaseUri + "files/" + n + ".bin"), Path.Combine(h.Dir, n + ".late"))).ToList();
+        late.ForEach(manager.QueueDownload);
+        h.Until(() => late.All(d => d.state == Download.State.RUNNING), 5, "both running");
+        manager.SetMaxSpeed(40);
+        Assert.True(Await(() => manager.AwaitDownload(late[1], 4000)), "40000 bytes at 40 KB/s");
+
+        // Set to Multi as the inspector would, a manager downloads with the multi downloader.
+        var holder = new GameObject("Multi");
+        holder.SetActive(false);
+        var multi = holder.AddComponent<DownloadManagerService>();
+        Example.Scenes.Set(multi, "mode", 1);
+        holder.SetActive(true);
+        multi.SetMaxConcurrentDownloads(1);
+        var one = new Download(downloads[2].uri, Path.Combine(h.Dir, "c.multi"));
+        multi.QueueDownload(one);
+        Assert.True(Await(() => multi.AwaitDownload(one)));
+        Assert.Contains("(c.bin) Download starting (multi)", h.Log);
     }
 
     [Fact]

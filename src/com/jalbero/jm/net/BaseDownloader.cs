@@ -16,6 +16,7 @@ namespace com.jalbero.jm.net
             if (!history.TryGetValue(download, out entries))
             {
                 entries = new List<HistoryEntry>(historySpan);
+                history.Add(download, entries);
             }
 
             if (entries.Count == historySpan)
@@ -105,7 +106,7 @@ namespace com.jalbero.jm.net
                 return true;
             }
 
-            var cts = CancellationTokenSource.CreateLinkedTokenSource(cancellationToken);
+            using var cts = CancellationTokenSource.CreateLinkedTokenSource(cancellationToken);
 
             if (timeout != 0)
             {
@@ -134,7 +135,7 @@ namespace com.jalbero.jm.net
                 return false;
             }            
 
-            return true;
+            return false;
         }
 
         protected struct HistoryEntry

@@ -106,7 +106,7 @@ namespace com.jalbero.jm.unity.net
         public void SetMaxSpeed(int maxSpeed)
         {
             this.maxSpeed = maxSpeed;
-            GetDownloader().SetSpeedLimit(maxSpeed);
+            GetDownloader().SetSpeedLimit(maxSpeed * 1024);
         }
 
         public bool IsBusy()
@@ -121,7 +121,7 @@ namespace com.jalbero.jm.unity.net
                 return true;
             }
 
-            var cts = CancellationTokenSource.CreateLinkedTokenSource(cancellationToken);
+            using var cts = CancellationTokenSource.CreateLinkedTokenSource(cancellationToken);
 
             Debug.Log($"CURLDNLOADMGR ({Path.GetFileName(download.uri.ToString())}) Awaiting queued download, if any");
 
@@ -134,7 +134,7 @@ namespace com.jalbero.jm.unity.net
 
                 await Task.Delay(500, cts.Token);
 
-                while (!cts.Token.IsCancellationRequested)
+                while (true)
                 {
                     if (!queued.Contains(download))
                     {

@@ -18,7 +18,7 @@ namespace com.jalbero.jm.unity.net.curl
         };
 
 
-        public CURLDownloadManager()
+        protected void Awake()
         {
             switch (mode)
             {
@@ -45,7 +45,7 @@ namespace com.jalbero.jm.unity.net.curl
         [SerializeField]
         private Mode mode;
 
-        private readonly BaseDownloader downloader;
+        private BaseDownloader downloader;
     }
 
     public class CURLDownloaderMulti : BaseDownloader
