@@ -101,6 +101,9 @@ public class ServicesTests
         Assert.Equal(Path.GetFullPath(Path.Combine(h.Dir, "c:/impulsecache")), Path.GetDirectoryName(local.LocalPath));
         Assert.Equal(File.ReadAllBytes(file.LocalPath), File.ReadAllBytes(local.LocalPath));
         Assert.True(cache.IsCached(model));
+        string versioned = Get(new Uri(model + "?v=2")).LocalPath;
+        Assert.Equal(".glb", Path.GetExtension(versioned));
+        Assert.Equal(File.ReadAllBytes(file.LocalPath), File.ReadAllBytes(versioned));
 
         File.Delete(file.LocalPath); // a new download would now fail and give back the original
         Assert.Equal(local, Get(model));

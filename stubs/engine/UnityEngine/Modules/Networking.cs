@@ -91,7 +91,7 @@ namespace UnityEngine.Networking
             => new UnityWebRequest(uri, "GET") { downloadHandler = new DownloadHandlerAudioClip(uri) };
     }
 
-    public class UnityWebRequest
+    public class UnityWebRequest : IDisposable
     {
         public enum Result
         {
@@ -148,6 +148,9 @@ namespace UnityEngine.Networking
             => responseHeaders != null && responseHeaders.TryGetValue(name, out var v) ? v : null;
 
         public Dictionary<string, string> GetResponseHeaders() => responseHeaders;
+
+        // A transfer holds nothing once it has ended, so there is nothing native to release.
+        public void Dispose() { }
 
         public UnityWebRequestAsyncOperation SendWebRequest()
         {

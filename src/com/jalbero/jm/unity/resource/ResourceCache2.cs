@@ -32,7 +32,7 @@ namespace com.jalbero.jm.unity.resource
                 if (r == null) throw new ArgumentException();
 
                 Version = r.GetResponseHeader(HTTP_HEADER_ETAG);
-                Size = long.Parse(r.GetResponseHeader(HTTP_HEADER_CONTENT_LENGTH));
+                Size = long.Parse(r.GetResponseHeader(HTTP_HEADER_CONTENT_LENGTH) ?? "0");
             }
         }
 
@@ -258,7 +258,7 @@ namespace com.jalbero.jm.unity.resource
         {
             if (uri == null) throw new ArgumentException();
 
-            return Path.HasExtension(uri.AbsoluteUri);
+            return Path.HasExtension(uri.AbsolutePath);
         }
 
 
@@ -313,7 +313,7 @@ namespace com.jalbero.jm.unity.resource
         protected static async Awaitable<long> GetResourceSizeAsync(Uri uri, string? token)
         {
             var info = await GetResourceInfoAsync(uri, token);
-            return info.Size;
+            return info?.Size ?? 0;
         }
 
 
@@ -321,7 +321,7 @@ namespace com.jalbero.jm.unity.resource
         {
             if (uri == null) throw new ArgumentException();
 
-            UnityWebRequest request = UnityWebRequest.Head(uri);
+            using UnityWebRequest request = UnityWebRequest.Head(uri);
             try
             {
                 await request.SendWebRequest();
@@ -338,7 +338,6 @@ namespace com.jalbero.jm.unity.resource
             }
 
             var infoObj = new WebResourceInfo(request);
-            request = null;
             return infoObj;
         }
 
@@ -347,7 +346,7 @@ namespace com.jalbero.jm.unity.resource
         {
             if (uri == null) throw new ArgumentException();
 
-            string ext = Path.GetExtension(uri.AbsoluteUri);
+            string ext = Path.GetExtension(uri.AbsolutePath);
             if (ext == "") return null;
             return ext.Trim('.');
         }

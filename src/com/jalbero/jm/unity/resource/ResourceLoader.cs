@@ -23,7 +23,7 @@ namespace com.jalbero.jm.unity.resource
                 return await File.ReadAllBytesAsync(uri.LocalPath);
             }
             
-            var request = UnityWebRequest.Get(uri);
+            using var request = UnityWebRequest.Get(uri);
             await request.SendWebRequest();
 
             if (request.result != UnityWebRequest.Result.Success)
@@ -49,8 +49,8 @@ namespace com.jalbero.jm.unity.resource
 
         public async Awaitable<Texture2D> LoadTexture2D(Uri uri)
         {
-            var texture = new Texture2D(0, 0);
             var request = await Load(uri);
+            var texture = new Texture2D(0, 0);
 
             if (!texture.LoadImage(request))
             {
@@ -63,7 +63,7 @@ namespace com.jalbero.jm.unity.resource
 
         public async Awaitable<AudioClip> LoadAudioClip(Uri uri)
         {
-            var request = UnityWebRequestMultimedia.GetAudioClip(uri, AudioType.MPEG);
+            using var request = UnityWebRequestMultimedia.GetAudioClip(uri, AudioType.MPEG);
             await request.SendWebRequest();
 
             if (request.result != UnityWebRequest.Result.Success)
