@@ -13,14 +13,14 @@ public static class ConfFileParser
             while ((line = reader.ReadLine()) != null)
             {
                 line = line.Trim();
-                if (line.Length == 0 || line[0] == '#')
+                if (line.Length == 0 || line[0] == '#' || !line.Contains('='))
                 {
                     continue;
                 }
 
                 string[] kv = line.Split('=', 2);
 
-                entries.Add(kv[0].Trim(), kv[1].Trim());
+                entries[kv[0].Trim()] = kv[1].Trim();
             }
         }
 

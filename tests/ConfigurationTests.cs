@@ -8,7 +8,7 @@ public class ConfigurationTests
     public void ReadsValuesBySectionAndKeyAndReportsWhatIsMissing()
     {
         string path = Path.GetTempFileName();
-        File.WriteAllText(path, "# client\nplatform.framerate = 60\nbackend.uri=http://127.0.0.1:1/api/\n\n");
+        File.WriteAllText(path, "# client\nplatform.framerate = 60\nverbose\nbackend.uri=http://127.0.0.1:1/api/\n\n");
         var config = new ConfigurationService(path);
         config.Refresh();
 
