@@ -76,7 +76,7 @@ public class PersistenceService : MonoBehaviour
 
         SqliteDataReader reader = null;
 
-        SqliteConnection connection = new SqliteConnection("URI=file:" + this.dbpath);
+        using SqliteConnection connection = new SqliteConnection("URI=file:" + this.dbpath);
         
         connection.Open();
         
@@ -173,7 +173,7 @@ public class PersistenceService : MonoBehaviour
 
         SqliteDataReader reader = null;
 
-        SqliteConnection connection = new SqliteConnection("URI=file:" + this.dbpath);
+        using SqliteConnection connection = new SqliteConnection("URI=file:" + this.dbpath);
         
         connection.Open();
         
@@ -355,7 +355,7 @@ public class PersistenceService : MonoBehaviour
         
         Debug.Log("################ ObjectQuery BEGIN");
         
-        SqliteConnection connection = new SqliteConnection("URI=file:" + this.dbpath);
+        using SqliteConnection connection = new SqliteConnection("URI=file:" + this.dbpath);
         
         connection.Open();
         
@@ -402,6 +402,7 @@ public class PersistenceService : MonoBehaviour
         catch (Exception e)
         {
             UnityEngine.Debug.LogException(e);
+            throw;
         }
         
         connection.Close();
@@ -423,7 +424,7 @@ public class PersistenceService : MonoBehaviour
         
         Debug.Log("################ ObjectDataBatchSetQuery BEGIN");
         
-        SqliteConnection connection = new SqliteConnection("URI=file:" + this.dbpath);
+        using SqliteConnection connection = new SqliteConnection("URI=file:" + this.dbpath);
         
         connection.Open();
         
@@ -463,6 +464,7 @@ public class PersistenceService : MonoBehaviour
         catch (Exception e)
         {
             UnityEngine.Debug.LogException(e);
+            throw;
         }
         
         connection.Close();
@@ -480,7 +482,7 @@ public class PersistenceService : MonoBehaviour
         
         Debug.Log("################ ObjectDataBatchUnsetQuery BEGIN");
         
-        SqliteConnection connection = new SqliteConnection("URI=file:" + this.dbpath);
+        using SqliteConnection connection = new SqliteConnection("URI=file:" + this.dbpath);
         
         connection.Open();
         
@@ -502,6 +504,7 @@ public class PersistenceService : MonoBehaviour
         catch (Exception e)
         {
             UnityEngine.Debug.LogException(e);
+            throw;
         }
         
         connection.Close();
@@ -522,7 +525,7 @@ public class PersistenceService : MonoBehaviour
 
         Debug.Log("################ WorldDataBatchSetQuery BEGIN");
         
-        SqliteConnection connection = new SqliteConnection("URI=file:" + this.dbpath);
+        using SqliteConnection connection = new SqliteConnection("URI=file:" + this.dbpath);
         
         connection.Open();
         
@@ -560,6 +563,7 @@ public class PersistenceService : MonoBehaviour
         catch (Exception e)
         {
             UnityEngine.Debug.LogException(e);
+            throw;
         }
         
         connection.Close();

@@ -200,6 +200,9 @@ public class ServicesTests
         Assert.Equal(0.25f.ToString(), properties["p1.volume"]);
         Assert.DoesNotContain(properties.Keys, k => k.StartsWith("m1."));
         Assert.Equal(0.5f.ToString(), world["sunlight_intensity"]);
+        // Once the pooled connections are let go, no handle on the file stays open.
+        Microsoft.Data.Sqlite.SqliteConnection.ClearAllPools();
+        Assert.DoesNotContain(Directory.GetFiles("/proc/self/fd"), fd => new FileInfo(fd).LinkTarget == path);
     }
 
     [Fact]
