@@ -68,6 +68,11 @@ public abstract class BaseAssetGalleryManager : MonoBehaviour
 
         Debug.Log($"BASE_ASSET_GALLERY_MANAGER RefreshThumbnailsAsync /collections, {collectionRequest.responseCode}");
 
+        if (collectionRequest.responseCode != 200)
+        {
+            return;
+        }
+
         string collectionResponse = collectionRequest.downloadHandler.text;
 
         CollectionListResponse collectionListResponse = JsonUtility.FromJson<CollectionListResponse>(collectionResponse);
@@ -87,6 +92,11 @@ public abstract class BaseAssetGalleryManager : MonoBehaviour
             await assetRequest.SendWebRequest();
 
             Debug.Log($"BASE_ASSET_GALLERY_MANAGER RefreshThumbnailsAsync {info.uri}/assets, {assetRequest.responseCode}");
+
+            if (assetRequest.responseCode != 200)
+            {
+                continue;
+            }
 
             string assetResponse = assetRequest.downloadHandler.text;
             Debug.Log(assetResponse);

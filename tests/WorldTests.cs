@@ -127,6 +127,35 @@ public class WorldTests
         }
     }
 
+    // The backend stops before the collections request, or the collection goes away before its assets request.
+    [Theory]
+    [InlineData("collections")]
+    [InlineData("assets")]
+    public void CreatePanelStillListsThePrimitivesWhenARequestFails(string failing)
+    {
+        using var h = new Harness();
+        Enter(h);
+        h.Until(() => h.Log.Contains("ACCESS_CONTROL access 15"), 3, "access 15");
+        if (failing == "collections")
+            h.Backend.Stop();
+        else
+            System.Console.SetOut(new OnLine(System.Console.Out, "/collections, 200", () => h.Edit(d => d["collections"][0]["id"] = "moved")));
+        h.Do("key toggleCreateMode");
+        h.Shows("dropdown GalleryDropdown: Primitives [Primitives]");
+    }
+
+    // Passes each log line on, acting first on those that hold the text.
+    sealed class OnLine(TextWriter log, string text, System.Action act) : TextWriter
+    {
+        public override System.Text.Encoding Encoding => log.Encoding;
+
+        public override void WriteLine(string line)
+        {
+            if (line.Contains(text)) act();
+            log.WriteLine(line);
+        }
+    }
+
     [Fact]
     public void LogoutShutsTheNetworkDownAndReturnsToTheLobby()
     {
