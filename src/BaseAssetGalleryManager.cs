@@ -57,7 +57,7 @@ public abstract class BaseAssetGalleryManager : MonoBehaviour
 
         ClearGalleries();
 
-        UnityWebRequest collectionRequest = UnityWebRequest.Get(
+        using UnityWebRequest collectionRequest = UnityWebRequest.Get(
             ClientServices.Get().Config().Get<string>("backend", "uri")
                 + "/collections");
 
@@ -83,7 +83,7 @@ public abstract class BaseAssetGalleryManager : MonoBehaviour
         {
             CollectionInfo info = collectionListResponse.data[i];
 
-            UnityWebRequest assetRequest = UnityWebRequest.Get(
+            using UnityWebRequest assetRequest = UnityWebRequest.Get(
                 info.uri + "/assets");
 
             assetRequest.SetRequestHeader("Authorization",

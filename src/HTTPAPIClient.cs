@@ -113,6 +113,8 @@ public class HTTPAPIClient
                 onFailure(request.responseCode, request.error, request.result.ToString());
             }
         }
+
+        request.Dispose();
     }
 
     protected string BuildURI(string endpoint, Dictionary<string, string> parameters = null)

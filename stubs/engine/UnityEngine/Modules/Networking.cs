@@ -91,7 +91,7 @@ namespace UnityEngine.Networking
             => new UnityWebRequest(uri, "GET") { downloadHandler = new DownloadHandlerAudioClip(uri) };
     }
 
-    public class UnityWebRequest
+    public class UnityWebRequest : IDisposable
     {
         public enum Result
         {
@@ -143,6 +143,8 @@ namespace UnityEngine.Networking
             };
 
         public void SetRequestHeader(string name, string value) => requestHeaders[name] = value;
+
+        public void Dispose() => body?.Dispose();
 
         public string GetResponseHeader(string name)
             => responseHeaders != null && responseHeaders.TryGetValue(name, out var v) ? v : null;
