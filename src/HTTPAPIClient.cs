@@ -133,8 +133,7 @@ public class HTTPAPIClient
                 {
                     url += '&';
                 }
-                // NOTE: Parameters are not URL-encoded.
-                url += parameter.Key + '=' + parameter.Value;
+                url += Uri.EscapeDataString(parameter.Key) + '=' + Uri.EscapeDataString(parameter.Value);
                 if (first)
                 {
                     first = false;
