@@ -57,7 +57,7 @@ public abstract class BaseAssetGalleryManager : MonoBehaviour
 
         ClearGalleries();
 
-        UnityWebRequest collectionRequest = UnityWebRequest.Get(
+        using UnityWebRequest collectionRequest = UnityWebRequest.Get(
             ClientServices.Get().Config().Get<string>("backend", "uri")
                 + "/collections");
 
@@ -67,6 +67,11 @@ public abstract class BaseAssetGalleryManager : MonoBehaviour
         await collectionRequest.SendWebRequest();
 
         Debug.Log($"BASE_ASSET_GALLERY_MANAGER RefreshThumbnailsAsync /collections, {collectionRequest.responseCode}");
+
+        if (collectionRequest.responseCode != 200)
+        {
+            return;
+        }
 
         string collectionResponse = collectionRequest.downloadHandler.text;
 
@@ -78,7 +83,7 @@ public abstract class BaseAssetGalleryManager : MonoBehaviour
         {
             CollectionInfo info = collectionListResponse.data[i];
 
-            UnityWebRequest assetRequest = UnityWebRequest.Get(
+            using UnityWebRequest assetRequest = UnityWebRequest.Get(
                 info.uri + "/assets");
 
             assetRequest.SetRequestHeader("Authorization",
@@ -87,6 +92,11 @@ public abstract class BaseAssetGalleryManager : MonoBehaviour
             await assetRequest.SendWebRequest();
 
             Debug.Log($"BASE_ASSET_GALLERY_MANAGER RefreshThumbnailsAsync {info.uri}/assets, {assetRequest.responseCode}");
+
+            if (assetRequest.responseCode != 200)
+            {
+                continue;
+            }
 
             string assetResponse = assetRequest.downloadHandler.text;
             Debug.Log(assetResponse);

@@ -113,6 +113,8 @@ public class HTTPAPIClient
                 onFailure(request.responseCode, request.error, request.result.ToString());
             }
         }
+
+        request.Dispose();
     }
 
     protected string BuildURI(string endpoint, Dictionary<string, string> parameters = null)
@@ -131,8 +133,7 @@ public class HTTPAPIClient
                 {
                     url += '&';
                 }
-                // NOTE: Parameters are not URL-encoded.
-                url += parameter.Key + '=' + parameter.Value;
+                url += Uri.EscapeDataString(parameter.Key) + '=' + Uri.EscapeDataString(parameter.Value);
                 if (first)
                 {
                     first = false;

@@ -144,13 +144,12 @@ namespace UnityEngine.Networking
 
         public void SetRequestHeader(string name, string value) => requestHeaders[name] = value;
 
+        public void Dispose() => body?.Dispose();
+
         public string GetResponseHeader(string name)
             => responseHeaders != null && responseHeaders.TryGetValue(name, out var v) ? v : null;
 
         public Dictionary<string, string> GetResponseHeaders() => responseHeaders;
-
-        // A transfer holds nothing once it has ended, so there is nothing native to release.
-        public void Dispose() { }
 
         public UnityWebRequestAsyncOperation SendWebRequest()
         {
