@@ -9,16 +9,16 @@ public class Colliderator
         stack.Push(root);
         while (stack.Count != 0)
         {
-            var mid = stack.Pop();
-            if (mid.GetComponent<MeshRenderer>() != null && mid.GetComponent<Collider>() == null)
+            var current = stack.Pop();
+            if (current.GetComponent<MeshRenderer>() != null && current.GetComponent<Collider>() == null)
             {
-                mid.AddComponent<BoxCollider>();
-                var info = mid.AddComponent<ObjectInfo>();
+                current.AddComponent<BoxCollider>();
+                var info = current.AddComponent<ObjectInfo>();
                 info.objectRoot = root;
             }
-            for (int i = 0; i != mid.transform.childCount; i++)
+            for (int i = 0; i != current.transform.childCount; i++)
             {
-                stack.Push(mid.transform.GetChild(i).gameObject);
+                stack.Push(current.transform.GetChild(i).gameObject);
             }
         }
     }

@@ -895,9 +895,9 @@ public class ObjectEditor : NetworkBehaviour, IObjectInteractionListener
     {
         if (target.TryGet(out var go))
         {
-            var mr = go.GetComponent<WorldObject>();
-            if (mr == null) return;
-            mr.loopPlayback.Value = loopPlayback;
+            var worldObject = go.GetComponent<WorldObject>();
+            if (worldObject == null) return;
+            worldObject.loopPlayback.Value = loopPlayback;
         }
     }
 
@@ -906,9 +906,9 @@ public class ObjectEditor : NetworkBehaviour, IObjectInteractionListener
     {
         if (target.TryGet(out var go))
         {
-            var mr = go.GetComponent<WorldObject>();
-            if (mr == null) return;
-            mr.audioAutoplay.Value = audioAutoplay;
+            var worldObject = go.GetComponent<WorldObject>();
+            if (worldObject == null) return;
+            worldObject.audioAutoplay.Value = audioAutoplay;
         }
     }
 
@@ -917,9 +917,9 @@ public class ObjectEditor : NetworkBehaviour, IObjectInteractionListener
     {
         if (target.TryGet(out var go))
         {
-            var mr = go.GetComponent<WorldObject>();
-            if (mr == null) return;
-            mr.volume.Value = volume;
+            var worldObject = go.GetComponent<WorldObject>();
+            if (worldObject == null) return;
+            worldObject.volume.Value = volume;
         }
     }
 
@@ -928,9 +928,9 @@ public class ObjectEditor : NetworkBehaviour, IObjectInteractionListener
     {
         if (target.TryGet(out var go))
         {
-            var mr = go.GetComponent<WorldObject>();
-            if (mr == null) return;
-            mr.audioMinDistance.Value = distance;
+            var worldObject = go.GetComponent<WorldObject>();
+            if (worldObject == null) return;
+            worldObject.audioMinDistance.Value = distance;
         }
     }
 
@@ -939,9 +939,9 @@ public class ObjectEditor : NetworkBehaviour, IObjectInteractionListener
     {
         if (target.TryGet(out var go))
         {
-            var mr = go.GetComponent<WorldObject>();
-            if (mr == null) return;
-            mr.audioMaxDistance.Value = distance;
+            var worldObject = go.GetComponent<WorldObject>();
+            if (worldObject == null) return;
+            worldObject.audioMaxDistance.Value = distance;
         }
     }
 

@@ -49,10 +49,10 @@ namespace com.jalbero.jm.unity.resource
 
         public async Awaitable<Texture2D> LoadTexture2D(Uri uri)
         {
-            var request = await Load(uri);
+            var bytes = await Load(uri);
             var texture = new Texture2D(0, 0);
 
-            if (!texture.LoadImage(request))
+            if (!texture.LoadImage(bytes))
             {
                 Destroy(texture);
                 throw new System.Exception();
