@@ -15,7 +15,7 @@ public class InteractionController : MonoBehaviour
         listeners.Add(listener);
     }
 
-    public void RmoveObjectInteractionListener(IObjectInteractionListener listener)
+    public void RemoveObjectInteractionListener(IObjectInteractionListener listener)
     {
         listeners.Remove(listener);
     }
@@ -65,7 +65,7 @@ public class InteractionController : MonoBehaviour
                 if (child.gameObject.activeSelf)
                 {
                     var wo = child.GetComponent<WorldObject>();
-                    var woproxes = null as List<ProximityZone>;
+                    List<ProximityZone> woproxes;
                     if (!proximities.TryGetValue(wo, out woproxes))
                     {
                         woproxes = new List<ProximityZone>();
