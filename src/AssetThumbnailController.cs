@@ -260,9 +260,7 @@ public class AssetThumbnailController : MonoBehaviour, IPointerClickHandler
         {
             previewURI = imageURL;
 
-            string url = imageURL;
-
-            await DownloadImage(url);
+            await DownloadImage(imageURL);
         }
     }
 

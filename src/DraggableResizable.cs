@@ -37,7 +37,7 @@ public class DraggableResizable : MonoBehaviour, IDragHandler, IBeginDragHandler
         // Corner hits use this object's rect, while moves and resizes go to target, which needs
         // its own RectTransform.
         target = targetParent ? transform.parent : transform;
-        targetRectTransform = (RectTransform)target.GetComponent<RectTransform>();
+        targetRectTransform = target.GetComponent<RectTransform>();
         onHandle = false;
     }
 

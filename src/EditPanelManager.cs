@@ -323,7 +323,6 @@ public class EditPanelManager : MonoBehaviour, EditTargetListener, WorldObjectLi
         var texturePreview = GetComponentInChildren<TexturePreviewController>();
         var colorPicker = GetComponentInChildren<FlexibleColorPicker>(true);
 
-        var primObject = target;
         var text = "";
         var locked = false;
         var invisible = false;
@@ -347,29 +346,29 @@ public class EditPanelManager : MonoBehaviour, EditTargetListener, WorldObjectLi
         var audioOnProximity = false;
         var audioOnProximityDistance = 0.0f;
 
-        if (primObject != null) {
-            text = primObject.objectText.Value.ToString();
-            locked = primObject.locked.Value;
-            invisible = primObject.invisible.Value;
-            packaged = primObject.packaged.Value;
+        if (target != null) {
+            text = target.objectText.Value.ToString();
+            locked = target.locked.Value;
+            invisible = target.invisible.Value;
+            packaged = target.packaged.Value;
             color = (target as PrimObject)?.primColor.Value ?? color;
-            hyperlink = primObject.hyperlink.Value.ToString();
-            owner = primObject.owner.Value.ToString();
-            loopPlayback = primObject.loopPlayback.Value;
-            audioAutoplay = primObject.audioAutoplay.Value;
-            volume = primObject.volume.Value;
-            maxDistance = primObject.audioMaxDistance.Value;
-            minDistance = primObject.audioMinDistance.Value;
-            collidable = primObject.collidable.Value;
-            name = primObject.objectName.Value.ToString();
+            hyperlink = target.hyperlink.Value.ToString();
+            owner = target.owner.Value.ToString();
+            loopPlayback = target.loopPlayback.Value;
+            audioAutoplay = target.audioAutoplay.Value;
+            volume = target.volume.Value;
+            maxDistance = target.audioMaxDistance.Value;
+            minDistance = target.audioMinDistance.Value;
+            collidable = target.collidable.Value;
+            name = target.objectName.Value.ToString();
 
-            contentOnInteraction = primObject.contentOnInteraction.Value;
-            contentOnProximity = primObject.contentOnProximity.Value;
-            contentOnProximityDistance = primObject.contentOnProximityDistance.Value;
+            contentOnInteraction = target.contentOnInteraction.Value;
+            contentOnProximity = target.contentOnProximity.Value;
+            contentOnProximityDistance = target.contentOnProximityDistance.Value;
             
-            audioOnInteraction = primObject.audioOnInteraction.Value;
-            audioOnProximity = primObject.audioOnProximity.Value;
-            audioOnProximityDistance = primObject.audioOnProximityDistance.Value;
+            audioOnInteraction = target.audioOnInteraction.Value;
+            audioOnProximity = target.audioOnProximity.Value;
+            audioOnProximityDistance = target.audioOnProximityDistance.Value;
         }
 
         colorPicker.SetColor(color);
@@ -488,8 +487,7 @@ public class EditPanelManager : MonoBehaviour, EditTargetListener, WorldObjectLi
     public void OnAudioPlayButtonPressed() {
         var target = objectEditor.GetTarget();
         if (target != null) {
-            var object_ = target.gameObject;
-            var audioSource = object_.GetComponent<AudioSource>();
+            var audioSource = target.GetComponent<AudioSource>();
             audioSource.Play();
         }
     }
@@ -497,8 +495,7 @@ public class EditPanelManager : MonoBehaviour, EditTargetListener, WorldObjectLi
     public void OnAudioStopButtonPressed() {
         var target = objectEditor.GetTarget();
         if (target != null) {
-            var object_ = target.gameObject;
-            var audioSource = object_.GetComponent<AudioSource>();
+            var audioSource = target.GetComponent<AudioSource>();
             audioSource.Stop();
         }
     }
@@ -507,7 +504,7 @@ public class EditPanelManager : MonoBehaviour, EditTargetListener, WorldObjectLi
     {
         objectEditor.ToggleEditing();
 
-        base.gameObject.SetActive(false);
+        gameObject.SetActive(false);
     }
 
     public void MoveRight()

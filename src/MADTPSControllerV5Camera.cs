@@ -120,7 +120,7 @@ public class MADTPSControllerV5Camera : NetworkBehaviour, IMADTPControllableCame
                 distManager = new BasicTween(
                 dist,
                 Quint.EaseOut,
-                com.jalbero.Tween.BasicTween.RateLogic.SPEED, .2f);
+                BasicTween.RateLogic.SPEED, .2f);
             else distManager = new BasicTween(
                 dist, minDistance, maxDistance,
                 Quint.EaseOut,

@@ -281,10 +281,8 @@ public class PersistenceService : MonoBehaviour
         string audio_asset_collection_url = worldObject.audiosourceAssetCollectionURL.Value.ToString();
         string audio_asset_id = worldObject.audiosourceAssetID.Value.ToString();
         
-        if (worldObject is PrimObject)
+        if (worldObject is PrimObject primObject)
         {
-            PrimObject primObject = worldObject as PrimObject;
-
             mimeType = ObjectTypes.GetMimeTypeForPrimType(primObject.primType.Value);
             model_url = null;
             texture_url = primObject.primTextureURL.Value.ToString();
@@ -292,10 +290,8 @@ public class PersistenceService : MonoBehaviour
             texture_asset_collection_uri = primObject.textureAssetCollectionURL.Value.ToString();
             texture_asset_id = primObject.textureAssetID.Value.ToString();
         }
-        else if (worldObject is ModelObject)
+        else if (worldObject is ModelObject modelObject)
         {
-            ModelObject modelObject = worldObject as ModelObject;
-
             mimeType = ObjectTypes.GetMimeTypeForModel();
             model_url = modelObject.modelURL.Value.ToString();
             texture_url = null;

@@ -78,7 +78,7 @@ public class WorldOptionController : MonoBehaviour
     {
         worldNameText.text = worldInfo.name;
         worldDescriptionText.text = worldInfo.description;
-        Activate((worldInfo.up == 1)? true : false);
+        Activate(worldInfo.up == 1);
     }
 
     public void Initialize(WorldInfoFull worldInfo)

@@ -4,7 +4,6 @@ using UnityEngine;
 using CurlUnity;
 using System.IO;
 using com.jalbero.jm.net;
-using static com.jalbero.jm.unity.net.curl.CURLDownloadManager;
 
 namespace com.jalbero.jm.unity.net.curl
 {
