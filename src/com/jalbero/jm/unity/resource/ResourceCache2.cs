@@ -106,13 +106,7 @@ namespace com.jalbero.jm.unity.resource
 
         public async Awaitable<Uri?> GetResourceURI(Uri uri, string? token, ResourceCacheListener? listener = null)
         {
-            var d = new
-            {
-                listener = listener,
-                uri = uri,
-            };
-
-            Debug.Log($"RESOURCECACHE ({Path.GetFileName(d.uri.ToString())}) GetResourceURI starting");
+            Debug.Log($"RESOURCECACHE ({Path.GetFileName(uri.ToString())}) GetResourceURI starting");
 
             if (!initialized)
             {
@@ -120,33 +114,33 @@ namespace com.jalbero.jm.unity.resource
             }
 
             // If it's a file: URI, we don't need to download it.
-            if (d.uri.IsFile)
+            if (uri.IsFile)
             {
-                return d.uri;
+                return uri;
             }
 
             // If we can't cache it, we don't know how to manage it.
-            if (!IsCacheable(d.uri))
+            if (!IsCacheable(uri))
             {
-                Debug.Log($"################ {d.uri}");
-                Debug.Log($"RESOURCECACHE ({Path.GetFileName(d.uri.ToString())}) Not cacheable, using original uri");
-                return d.uri;
+                Debug.Log($"################ {uri}");
+                Debug.Log($"RESOURCECACHE ({Path.GetFileName(uri.ToString())}) Not cacheable, using original uri");
+                return uri;
             }
 
-            Debug.Log($"RESOURCECACHE ({Path.GetFileName(d.uri.ToString())}) Waiting for any pending download to complete");
-            if (! await downloadManager.AwaitDownload(d.uri, (d.listener == null)? null: (dl, t, n) =>
+            Debug.Log($"RESOURCECACHE ({Path.GetFileName(uri.ToString())}) Waiting for any pending download to complete");
+            if (! await downloadManager.AwaitDownload(uri, (listener == null)? null: (dl, t, n) =>
             {
-                d.listener.OnDownloadProgress(d.uri, t, n);
+                listener.OnDownloadProgress(uri, t, n);
             }))
             {
-                Debug.Log($"RESOURCECACHE ({Path.GetFileName(d.uri.ToString())}) Awaited download failed, using original URI");
-                return d.uri;
+                Debug.Log($"RESOURCECACHE ({Path.GetFileName(uri.ToString())}) Awaited download failed, using original URI");
+                return uri;
             }
-            Debug.Log($"RESOURCECACHE ({Path.GetFileName(d.uri.ToString())}) Done waiting");
+            Debug.Log($"RESOURCECACHE ({Path.GetFileName(uri.ToString())}) Done waiting");
 
-            string ext = GetResourceExtension(d.uri);
+            string ext = GetResourceExtension(uri);
 
-            string resourceId = GetResourceId(d.uri);
+            string resourceId = GetResourceId(uri);
             string[] hits = GetHits(resourceId, ext);
             bool cached = hits.Length > 0;
 
@@ -163,8 +157,7 @@ namespace com.jalbero.jm.unity.resource
                 resourceCachedSize = localSize;
                 resourceUri = new Uri($"{cacheDir}/{resourceId}.{resourceVersionId}.{ext}");
                 mustFetch = false;
-                Debug.Log($"RESOURCECACHE ({Path.GetFileName(d.uri.ToString())}) +cached +online, must fetch={mustFetch}");
-                fi = null;
+                Debug.Log($"RESOURCECACHE ({Path.GetFileName(uri.ToString())}) +cached +online, must fetch={mustFetch}");
             }
             else if (online)
             {
@@ -172,7 +165,7 @@ namespace com.jalbero.jm.unity.resource
                 resourceCachedSize = 0;
                 resourceUri = new Uri($"{cacheDir}/{resourceId}.{resourceVersionId}.{ext}");
                 mustFetch = true;
-                Debug.Log($"RESOURCECACHE ({Path.GetFileName(d.uri.ToString())}) -cached +online, must fetch={mustFetch}");
+                Debug.Log($"RESOURCECACHE ({Path.GetFileName(uri.ToString())}) -cached +online, must fetch={mustFetch}");
             }
             else if (cached)
             {
@@ -180,51 +173,51 @@ namespace com.jalbero.jm.unity.resource
                 resourceCachedSize = 0;
                 resourceUri = new Uri(hits[0] ?? "");
                 mustFetch = false;
-                Debug.Log($"RESOURCECACHE ({Path.GetFileName(d.uri.ToString())}) +cached -online, must fetch={mustFetch}");
+                Debug.Log($"RESOURCECACHE ({Path.GetFileName(uri.ToString())}) +cached -online, must fetch={mustFetch}");
             }
             else // !cached && !online
             {
                 resourceVersionId = null;
                 resourceCachedSize = 0;
-                resourceUri = d.uri;
+                resourceUri = uri;
                 mustFetch = false;
-                Debug.Log($"RESOURCECACHE ({Path.GetFileName(d.uri.ToString())}) -cached -online, must fetch={mustFetch}");
+                Debug.Log($"RESOURCECACHE ({Path.GetFileName(uri.ToString())}) -cached -online, must fetch={mustFetch}");
             }
 
-            Debug.Log($"RESOURCECACHE ({Path.GetFileName(d.uri.ToString())}) URI={resourceUri}");
+            Debug.Log($"RESOURCECACHE ({Path.GetFileName(uri.ToString())}) URI={resourceUri}");
 
             // If a fetch is needed or always requested, fetch
-            if ((mustFetch || alwaysFetch))
+            if (mustFetch || alwaysFetch)
             {
-                Debug.Log($"RESOURCECACHE ({Path.GetFileName(d.uri.ToString())}) Queueing download to {resourceUri.LocalPath}");
-                var download = new Download(d.uri, resourceUri.LocalPath);
+                Debug.Log($"RESOURCECACHE ({Path.GetFileName(uri.ToString())}) Queueing download to {resourceUri.LocalPath}");
+                var download = new Download(uri, resourceUri.LocalPath);
 
-                if (d.listener != null)
+                if (listener != null)
                 {
                     download.AddProgressEventHandler((dl, t, n) =>
                     {
-                        d.listener.OnDownloadProgress(d.uri, t, n);
+                        listener.OnDownloadProgress(uri, t, n);
                     });
                 }
 
                 downloadManager.QueueDownload(download);
-                d.listener?.OnDownloadQueued(d.uri, resourceCachedSize);
+                listener?.OnDownloadQueued(uri, resourceCachedSize);
 
                 if (! await downloadManager.AwaitDownload(download))
                 {
-                    Debug.Log($"RESOURCECACHE ({Path.GetFileName(d.uri.ToString())}) Download failed, using original URI");
-                    d.listener?.OnDownloadFailed(d.uri);
-                    return d.uri;
+                    Debug.Log($"RESOURCECACHE ({Path.GetFileName(uri.ToString())}) Download failed, using original URI");
+                    listener?.OnDownloadFailed(uri);
+                    return uri;
                 }
 
                 if (!File.Exists(resourceUri.LocalPath))
                 {
-                    Debug.LogWarning($"RESOURCECACHE ({Path.GetFileName(d.uri.ToString())}) Download unwaitable, delaying");
+                    Debug.LogWarning($"RESOURCECACHE ({Path.GetFileName(uri.ToString())}) Download unwaitable, delaying");
                     await Task.Delay(3000);
                 }
 
-                Debug.Log($"RESOURCECACHE ({Path.GetFileName(d.uri.ToString())}) Done downloading");
-                d.listener?.OnDownloadCompleted(d.uri);
+                Debug.Log($"RESOURCECACHE ({Path.GetFileName(uri.ToString())}) Done downloading");
+                listener?.OnDownloadCompleted(uri);
             }
 
             return resourceUri;
@@ -283,7 +276,7 @@ namespace com.jalbero.jm.unity.resource
                 throw new InvalidOperationException();
             }
             
-            return Directory.GetFiles(cacheDir, $"{resourceId}." + $"*.{resourceExtension}", SearchOption.TopDirectoryOnly);
+            return Directory.GetFiles(cacheDir, $"{resourceId}.*.{resourceExtension}", SearchOption.TopDirectoryOnly);
         }
 
 
@@ -337,8 +330,7 @@ namespace com.jalbero.jm.unity.resource
                 return null;
             }
 
-            var infoObj = new WebResourceInfo(request);
-            return infoObj;
+            return new WebResourceInfo(request);
         }
 
 
