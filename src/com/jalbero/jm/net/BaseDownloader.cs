@@ -145,7 +145,7 @@ namespace com.jalbero.jm.net
 
             public HistoryEntry(long bytes)
             {
-                this.timestamp = DateTime.Now.Ticks / 10000;
+                this.timestamp = DateTime.Now.Ticks / TimeSpan.TicksPerMillisecond;
                 this.bytes = bytes;
             }
         }
@@ -265,7 +265,7 @@ namespace com.jalbero.jm.net
                     }
                     if (this.state == State.PENDING)
                     {
-                        this.started = DateTime.Now.Ticks / 10000;
+                        this.started = DateTime.Now.Ticks / TimeSpan.TicksPerMillisecond;
                     }
                     break;
 
@@ -281,7 +281,7 @@ namespace com.jalbero.jm.net
                     {
                         throw new Exception();
                     }
-                    this.stopped = DateTime.Now.Ticks / 10000;
+                    this.stopped = DateTime.Now.Ticks / TimeSpan.TicksPerMillisecond;
                     break;
 
                 case State.FAILED:
@@ -289,7 +289,7 @@ namespace com.jalbero.jm.net
                     {
                         throw new Exception();
                     }
-                    this.stopped = DateTime.Now.Ticks / 10000;
+                    this.stopped = DateTime.Now.Ticks / TimeSpan.TicksPerMillisecond;
                     break;
 
                 case State.COMPLETED:
@@ -297,7 +297,7 @@ namespace com.jalbero.jm.net
                     {
                         throw new Exception();
                     }
-                    this.stopped = DateTime.Now.Ticks / 10000;
+                    this.stopped = DateTime.Now.Ticks / TimeSpan.TicksPerMillisecond;
                     break;
             }
 

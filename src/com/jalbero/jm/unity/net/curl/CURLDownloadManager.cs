@@ -92,7 +92,7 @@ namespace com.jalbero.jm.unity.net.curl
         {
             var download = jobs[job];
             var speedBps = (float)job.recievedDataLength /
-                ((DateTime.Now.Ticks / 10000) - download.started) * 1000.0f / 1024.0f;
+                ((DateTime.Now.Ticks / TimeSpan.TicksPerMillisecond) - download.started) * 1000.0f / 1024.0f;
 
             Debug.Log($"CURLDOWNLOADR ({Path.GetFileName(download.uri.ToString())}) Download " +
                 $"finished at {speedBps}" + " KB/s");
@@ -151,7 +151,7 @@ namespace com.jalbero.jm.unity.net.curl
         {
             var download = jobs[job];
             var speedBps = (float)job.recievedDataLength /
-                ((DateTime.Now.Ticks / 10000) - download.started) * 1000.0f / 1024.0f;
+                ((DateTime.Now.Ticks / TimeSpan.TicksPerMillisecond) - download.started) * 1000.0f / 1024.0f;
 
             Debug.Log($"CURLDOWNLOADR ({Path.GetFileName(download.uri.ToString())}) Download " +
                 $"finished at {speedBps}" + " KB/s");
