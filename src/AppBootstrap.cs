@@ -82,7 +82,7 @@ public class AppBootstrap: MonoBehaviour, ClientServices.ServicesListener
     {
         Debug.Log("BOOTSTRAP services initialization complete");
 
-        // STARTUP PHASE 4A. Start client
+        // Start client
 
         Debug.Log("BOOTSTRAP client start");
 

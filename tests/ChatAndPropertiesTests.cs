@@ -8,7 +8,7 @@ using TMPro;
 using UnityEngine;
 using Xunit;
 
-// Jobs 12 (chat), 13 (world properties) and UserService.Logout (15) of DESIGN.md, run from Init through the host example.
+// Chat, world properties and UserService.Logout, run from Init through the host example.
 public class ChatAndPropertiesTests
 {
     // Enters Plaza as alice (access 15) or bob (access 1) and waits for the access sync.

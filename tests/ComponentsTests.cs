@@ -7,7 +7,7 @@ using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 
-// Job 16, components no scene holds: each built in a scene with its serialized values, as a prefab would hold them.
+// Components no scene holds: each built in a scene with its serialized values, as a prefab would hold them.
 public class ComponentsTests
 {
     static void Load(Action build)

@@ -8,8 +8,8 @@ using Unity.Netcode;
 using UnityEngine;
 using Xunit;
 
-// Jobs 9, 10, 11 and 14 of DESIGN.md (edit mode, texture and sound panels, object content, the camera), run from Init
-// through the host example as a user would, and the rules they rest on.
+// Edit mode, texture and sound panels, object content and the camera, run from Init through the host example as a
+// user would, and the rules they rest on.
 public class EditingTests
 {
     static Transform Obj(string name) =>

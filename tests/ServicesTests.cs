@@ -9,7 +9,7 @@ using com.jalbero.jm.net;
 using UnityEngine;
 using Xunit;
 
-// Job 16, services: those ClientServices joins (the client started from Init by the harness), driven as callers would.
+// Services: those ClientServices joins (the client started from Init by the harness), driven as callers would.
 public class ServicesTests
 {
     static readonly string StandInFiles = Path.Combine(Path.GetDirectoryName(BackendServer.DefaultDataFile), "files");

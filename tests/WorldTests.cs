@@ -9,7 +9,7 @@ using UnityEngine.InputSystem.XR;
 using UnityEngine.UI;
 using Xunit;
 
-// Jobs 6, 7, 8 and the world's Logout (15) of DESIGN.md, run from Init through the host example as a user would.
+// Entering a world, its start, create mode and the world's Logout, run from Init through the host example as a user would.
 public class WorldTests
 {
     // Logs in, selects Plaza in the Lobby and presses Enter (or the immersive button, hidden without an XR runtime).

@@ -4,8 +4,8 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using Xunit;
 
-// Jobs 1-5 of DESIGN.md, run from Init through the host example as a user would.
-public class LobbyJobsTests
+// Start-up, onboarding, login, the lobby and its world list, run from Init through the host example as a user would.
+public class LobbyTests
 {
     [Fact]
     public void StartUpReachesOnboarding()
