@@ -267,11 +267,9 @@ public class AssetThumbnailController : MonoBehaviour, IPointerClickHandler
     protected async Awaitable DownloadImage(string url)
     {
         var resourceURI = await ClientServices.Get().ResourceCache().GetResourceURI(new Uri(url), ClientServices.Get().User().GetToken(), null);
-        var resourceImage = image;
-
         var graphic = await ClientServices.Get().ResourceLoader().LoadTexture2D(resourceURI);
 
-        resourceImage.texture = graphic;
+        image.texture = graphic;
     }
 
     public void OnPointerClick(PointerEventData eventData)

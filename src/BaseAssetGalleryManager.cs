@@ -267,7 +267,7 @@ public abstract class BaseAssetGalleryManager : MonoBehaviour
 
     protected static void DestroyAllChildren(Transform parent)
     {
-        for (int i = parent.childCount, index = 0; index != i; ++index)
+        for (int count = parent.childCount, index = 0; index != count; ++index)
         {
             Destroy(parent.GetChild(index).gameObject);
         }
